@@ -115,6 +115,7 @@ namespace Martian {
 				panelInputLogin.SetActive(true);
 				panelInputPass.SetActive(true);
 				panelNewAccount.SetActive(false);
+				phpLogin.s.guiMode = "login";
 				phpLogin.s.formText = "Please Login or Create an Account";
 				break;
 			case LoginPanelMode.NewAccount:

@@ -46,13 +46,10 @@ namespace Martian.UI
 
         public void showPurchased(int amount)
         {
+            hide();
             purchasedPanel.SetActive(true);
             // The plural is made by appending 's', e.g. "5 Acres".
             purchasedPanel.GetComponentInChildren<Text>().text = "You Purchased" + '\n' + amount.ToString() + ' ' + purchaseCommodityName + 's' + '!';
-            // Hides the panel's children after activating purchasedPanel; if that panel is one of
-            // those children, it is hidden as well.
-            hide();
-
         }
 
         public void hide()
