@@ -16,7 +16,9 @@ public static class Program
     public static int Main(string[] args)
     {
         Scenes.Register();
-        Engine.LoadScene(args.Length > 0 ? args[0] : "Lobby");
+        // The Lobby first, as the game starts: its managers outlive the change to a scene named here.
+        Engine.LoadScene("Lobby");
+        if (args.Length > 0 && args[0] != "Lobby") Engine.LoadScene(args[0]);
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {
@@ -42,7 +44,7 @@ public static class Program
     }
 
     /// <summary>Runs one input line; gives the seconds to wait before the next.</summary>
-    static double Run(string line)
+    public static double Run(string line)
     {
         if (line.StartsWith("{"))
         {

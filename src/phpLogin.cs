@@ -52,7 +52,7 @@ public class phpLogin : MonoBehaviour {
 			panel.inputLogin.onEndEdit.AddListener(v => formLogin = v ?? "");
 			panel.inputPass.onEndEdit.AddListener(v => formPassword = v ?? "");
 			panel.inputNickname.onEndEdit.AddListener(v => { if (SplashUI.s != null) SplashUI.s.ApplyNicknameValue(v ?? ""); });
-			if (logged) hideLoginPanel();
+			onNetStatusChange(NetworkStatus.status);
 		}
 		panel.txtInfo.text = formText;
 		panel.lockFormsObj.SetActive(lockForms);
