@@ -118,12 +118,14 @@ public abstract class GameTest : IDisposable
     /// <summary>A line of the host's standard input: click, hover, leave, type, show.</summary>
     protected static void Host(string line) => Program.Run(line);
 
-    /// <summary>A form posted to the game-server stand-in, as another running game would.</summary>
-    protected string ServerPost(string route, string form, string type = "application/x-www-form-urlencoded")
+    /// <summary>A request to the game-server stand-in, as another running game makes it: a GET without a body.</summary>
+    protected string ToServer(string route, string body = null, string type = "application/x-www-form-urlencoded")
     {
         using var http = new System.Net.Http.HttpClient();
-        var content = new System.Net.Http.StringContent(form, System.Text.Encoding.UTF8, type);
-        return http.PostAsync(server.Urls.First() + "/" + route, content).Result.Content.ReadAsStringAsync().Result;
+        string url = server.Urls.First() + "/" + route;
+        if (body == null) return http.GetStringAsync(url).Result;
+        var content = new System.Net.Http.StringContent(body, System.Text.Encoding.UTF8, type);
+        return http.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
     }
 
     /// <summary>Logs in through the page, in the Lobby, and waits for the reply.</summary>

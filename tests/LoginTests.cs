@@ -38,7 +38,7 @@ public class LoginTests : GameTest
         Until(() => phpLogin.logged);
         Frames(1);
         Assert.Equal("\"Newb\"", Published("player.nickname"));
-        Assert.Contains("\"nickname\":\"Newb\"", ServerPost("login", "login=newbie&password=pass12345"));
+        Assert.Contains("\"nickname\":\"Newb\"", ToServer("login", "login=newbie&password=pass12345"));
     }
 
     [Fact]
@@ -108,7 +108,7 @@ public class LoginTests : GameTest
         Page("choose-flag", "{\"code\":\"DEU\"}");
         Frames(1);
         Assert.Equal("\"DE\"", Published("player.flag"));
-        Until(() => ServerPost("login", "login=rook&password=secret2").Contains("\"country\":\"DE\""));
+        Until(() => ToServer("login", "login=rook&password=secret2").Contains("\"country\":\"DE\""));
     }
 
     [Fact]
