@@ -89,7 +89,7 @@ public class GameServer
             if (me != null && !kicked.Contains(me.Login)) online[me.Login] = DateTime.UtcNow;
             var lines = chat.Select(m => $"M\t{m.id}\t{(m.from.ChatBanned ? 1 : 0)}\t{m.from.Login}\t{m.from.Nickname}\t{m.text}")
                 .Concat(online.Where(o => DateTime.UtcNow - o.Value < TimeSpan.FromSeconds(10))
-                    .Select(o => "O\t" + accounts.First(a => a.Login == o.Key).Nickname))
+                    .Select(o => "O\t" + accounts.First(a => a.Login == o.Key).Nickname).OrderBy(line => line))
                 .Concat(accounts.Where(a => a.Moderator).Select(a => "A\t" + a.Login));
             return Results.Text(string.Join("\n", lines));
         });
