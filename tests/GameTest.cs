@@ -28,6 +28,13 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
+        Restart();
+        Console.SetOut(output);
+    }
+
+    /// <summary>The game starts again, as after quitting: its prefs file and the server stay.</summary>
+    protected void Restart()
+    {
         Engine.Reset();
         var fields = new[] { typeof(Game), typeof(Engine), typeof(PhotonNetwork) }.SelectMany(t => t.Assembly.GetTypes())
             .Where(t => !t.ContainsGenericParameters)
@@ -36,8 +43,8 @@ public abstract class GameTest : IDisposable
         foreach (var kv in initialStatics) kv.Key.SetValue(null, kv.Value);
         foreach (var f in fields.Where(f => f.IsInitOnly)) (f.GetValue(null) as IList)?.Clear();
         PlayerPrefs.path = prefsFile;
+        if (server != null) PhotonNetwork.PhotonServerSettings.ServerPort = new Uri(server.Urls.First()).Port;
         Scenes.Register();
-        Console.SetOut(output);
     }
 
     public void Dispose()
