@@ -18,8 +18,8 @@ namespace Martian.QA
         }
 
         /// <summary>
-        /// A guest (no login) may drive only tanks whose level requirement is within the demo limit; an
-        /// account needs the tank's level and rank.
+        /// A guest (no login) drives the tanks whose level requirement is within the demo limit; an account
+        /// needs the tank's level and rank.
         /// </summary>
         public static List<Row> Build(int tankCount, int[] reqLevelCars, int[] reqRankCars, int demoLimit,
             int curRank, int curPlayerLevel, string login, int selectedIndex, bool isDirty)
@@ -35,8 +35,10 @@ namespace Martian.QA
                     Selected = i == selectedIndex,
                     Dirty = isDirty && i == selectedIndex,
                 };
-                if (string.IsNullOrEmpty(login) && row.ReqLevel > demoLimit)
-                    row.LockMessage = "Create an account to unlock this tank";
+                if (string.IsNullOrEmpty(login))
+                {
+                    if (row.ReqLevel > demoLimit) row.LockMessage = "Create an account to unlock this tank";
+                }
                 else if (curPlayerLevel < row.ReqLevel)
                     row.LockMessage = "Reach level " + row.ReqLevel + " to unlock this tank";
                 else if (curRank < row.ReqRank)

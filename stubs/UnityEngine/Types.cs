@@ -54,7 +54,6 @@ namespace UnityEngine
 
     public record struct Vector3(float x, float y, float z)
     {
-        public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
     }
 
@@ -203,12 +202,11 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name;
-        public int buildIndex;
     }
 
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) => Engine.pendingScene = sceneName;
-        public static Scene GetActiveScene() => new Scene { name = Engine.sceneName, buildIndex = Engine.sceneIndex };
+        public static Scene GetActiveScene() => new Scene { name = Engine.sceneName };
     }
 }

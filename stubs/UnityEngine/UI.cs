@@ -13,20 +13,17 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
     }
 }
@@ -130,7 +127,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler = new DownloadHandler();
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { request = new HttpRequestMessage(HttpMethod.Get, uri) };
         public static UnityWebRequest Post(string uri, WWWForm form) => new UnityWebRequest
@@ -145,10 +141,9 @@ namespace UnityEngine.Networking
             try
             {
                 var reply = await http.SendAsync(request);
-                responseCode = (long)reply.StatusCode;
                 downloadHandler.text = await reply.Content.ReadAsStringAsync();
                 result = reply.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                if (!reply.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode;
+                if (!reply.IsSuccessStatusCode) error = "HTTP/1.1 " + (int)reply.StatusCode;
             }
             catch (Exception e)
             {
