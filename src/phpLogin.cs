@@ -61,8 +61,7 @@ public class phpLogin : MonoBehaviour {
 	// Once the servers are back, the login form shows again (or stays away for a logged player).
 	void onNetStatusChange(NetStatus status) {
 		if (status != NetStatus.Connected || LoginPanel.s == null) return;
-		if (logged) hideLoginPanel();
-		else LoginPanel.s.SetMode(LoginPanel.LoginPanelMode.Login);
+		showLoginPanel(!logged);
 	}
 
 	public void startLogin() {
@@ -99,7 +98,7 @@ public class phpLogin : MonoBehaviour {
 		isGuest = false;
 		guiMode = "login";
 		formText = "";
-		hideLoginPanel();
+		showLoginPanel(false);
 		int newest = (int)(account.GetFloat("newestVersion") ?? 0);
 		if (newest > Game.version) LobbyUIBridge.SetVersionGate(true, newest, account.GetString("downloadUrl"));
 	}
@@ -108,27 +107,23 @@ public class phpLogin : MonoBehaviour {
 		logged = true;
 		isGuest = true;
 		if (formNickname.Length == 0) formNickname = "Guest";
-		hideLoginPanel();
+		showLoginPanel(false);
 	}
 
 	public static void logout() {
 		logged = false;
 		isGuest = false;
 		formPassword = "";
-		var panel = LoginPanel.s;
-		if (panel == null) return;
-		panel.GetComponent<Image>().enabled = true;
-		panel.panelInfoBox.SetActive(true);
-		panel.SetMode(LoginPanel.LoginPanelMode.Login);
+		showLoginPanel(true);
 	}
 
-	// The reverse of LoginPanel.showPanelIfNotLogged.
-	static void hideLoginPanel() {
+	// The login form, or no panel at all: the reverse of LoginPanel.showPanelIfNotLogged.
+	static void showLoginPanel(bool show) {
 		var panel = LoginPanel.s;
 		if (panel == null) return;
-		panel.GetComponent<Image>().enabled = false;
-		panel.panelInfoBox.SetActive(false);
-		panel.SetMode(LoginPanel.LoginPanelMode.Connecting);
+		panel.GetComponent<Image>().enabled = show;
+		panel.panelInfoBox.SetActive(show);
+		panel.SetMode(show ? LoginPanel.LoginPanelMode.Login : LoginPanel.LoginPanelMode.Connecting);
 	}
 
 	public static int getUpgradePref(int car, int upgrade) {
