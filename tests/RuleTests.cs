@@ -12,7 +12,7 @@ public class LobbyBridgeTests : GameTest
     {
         new GameObject("Bridge", typeof(WebGLPageBridge), typeof(LobbyUIBridge));
         Frames(1);
-        Assert.Contains("{\"method\":\"unity.ui.stateUpdate\",\"params\":{\"sessionId\":\"tankoff-lobby\",\"sequenceNumber\":0,", Output);
+        Assert.Matches("\\{\"method\":\"unity\\.ui\\.stateUpdate\",\"params\":\\{\"sessionId\":\"[^\"]+\",\"sequenceNumber\":0,\"payload\":\\{\"changes\":\\[\\{\"path\":\"phase\",\"value\":\"login\"\\}", Output);
         Assert.Equal("\"login\"", Published("phase"));
         Assert.Equal("false", Published("player.logged"));
         Assert.Equal("1", Published("player.level"));
