@@ -53,14 +53,12 @@ public abstract class GameTest : IDisposable
         server?.StopAsync().Wait();
     }
 
-    /// <summary>Starts the game-server stand-in, seeded with example/accounts.json, and points the game at it.</summary>
+    /// <summary>Starts the game-server stand-in, seeded with example/accounts.json; Load points the game at it.</summary>
     protected void Server(int port = 0, params string[] args)
     {
         server = GameServer.Build(new[] { "--urls", "http://127.0.0.1:" + port, "--accounts", "accounts.json" }.Concat(args).ToArray());
         server.Start();
-        var url = new Uri(server.Urls.First());
-        PhotonNetwork.PhotonServerSettings.ServerPort = url.Port;
-        if (GameData.s != null) GameData.s.settings.serverUrl = url + "";
+        PhotonNetwork.PhotonServerSettings.ServerPort = new Uri(server.Urls.First()).Port;
     }
 
     protected void StopServer() { server.StopAsync().Wait(); server = null; }
