@@ -62,7 +62,8 @@ namespace Martian {
 		if(btnTexture) {
 			GetComponent<Renderer>().material.mainTexture = btnTexture;
 		}
-		GetComponent<Renderer>().material.color = new Color(br, br, br);
+		if(!btnTextureOV)
+			GetComponent<Renderer>().material.color = new Color(br, br, br);
 	}
 	
 	void OnMouseUp() {

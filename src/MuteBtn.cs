@@ -17,6 +17,7 @@ public class MuteBtn : MonoBehaviourInit {
 
 	private Button muteBtn;
 	private bool curMutePref = false;
+	private UnityEngine.Events.UnityAction<bool> onMutePrefUpdated;
 	
 	protected override void Init() {
 		muteBtn = GetComponent<Button>();
@@ -31,10 +32,15 @@ public class MuteBtn : MonoBehaviourInit {
 		UpdateMutePref(curMutePref);
 
 		// This keeps the icon in sync when the mute state changes elsewhere.
-		AudioToggle.OnMutePrefUpdated.AddListener(delegate(bool newMutePref)
+		AudioToggle.OnMutePrefUpdated.AddListener(onMutePrefUpdated = delegate(bool newMutePref)
 		{
 			UpdateMutePref(newMutePref);
 		});
+	}
+
+	void OnDestroy()
+	{
+		AudioToggle.OnMutePrefUpdated.RemoveListener(onMutePrefUpdated);
 	}
 
 	void Start()

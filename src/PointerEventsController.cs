@@ -20,8 +20,8 @@ public class PointerEventsController : MonoBehaviour, IPointerEnterHandler, IPoi
 	}
 
 	public void OnPointerExit(PointerEventData eventData) {
-		if(btn == null || btn.IsInteractable())
-			Game.setCursorHover(false);
+		// The cursor is reset even if the Selectable stopped being interactable during the hover.
+		Game.setCursorHover(false);
 	}
 }
 }

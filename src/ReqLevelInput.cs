@@ -26,9 +26,9 @@ public class ReqLevelInput : MonoBehaviour {
 	
 	IEnumerator updateRoomMinLevel(InputField inputTxt) {
 		// The value is read from the displayed text after end of frame, once the field has
-		// updated. int.Parse throws on non-numeric text.
+		// updated. Text that is not a number, such as a lone minus sign, reads as 0.
 		yield return new WaitForEndOfFrame();
-		roomMinLevel = int.Parse(inputTxt.textComponent.text);
+		int.TryParse(inputTxt.textComponent.text, out roomMinLevel);
 		// The minimum is clamped to 0..999 and to the player's own level. Raising it above a set
 		// maximum also raises the maximum.
 		if(roomMinLevel >= 0) {
@@ -54,7 +54,7 @@ public class ReqLevelInput : MonoBehaviour {
 
 	IEnumerator updateRoomMaxLevel(InputField inputTxt) {
 		yield return new WaitForEndOfFrame();
-		roomMaxLevel = int.Parse(inputTxt.textComponent.text);
+		int.TryParse(inputTxt.textComponent.text, out roomMaxLevel);
 		// A maximum of 0 or less means no limit. A set maximum is never below a set minimum.
 		if(roomMaxLevel > 0) {
 			if(roomMaxLevel > 999)

@@ -19,6 +19,10 @@ public class ControlsTests : GameTest
         Assert.Equal((0f, "soundOff"), (AudioListener.volume, Sprite("MuteBtn")));
         AudioToggle.s.ToggleMute();
         Assert.Equal((1f, "soundOn", 1f), (AudioListener.volume, Sprite("MuteBtn"), PlayerPrefs.GetFloat("AudioVol")));
+        var image = Find("MuteBtn").GetComponent<Image>();
+        Load("Garage");
+        AudioToggle.s.ToggleMute();
+        Assert.Equal("soundOn", image.sprite.name);
     }
 
     [Fact]

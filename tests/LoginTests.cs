@@ -93,11 +93,11 @@ public class LoginTests : GameTest
     [Fact]
     public void NicknameEditsShowAndAnEmptyOneChangesNothing()
     {
-        Page("edit-nickname", "{\"value\":\"Zed\"}");
+        Page("edit-nickname", "{\"value\":\"Z\\ted\"}");
         Page("edit-nickname", "{\"value\":\"\"}");
         Frames(1);
-        Assert.Equal("\"Zed\"", Published("player.nickname"));
-        Assert.Equal("Zed", Find("nicknameInput").GetComponent<InputField>().text);
+        Assert.Equal("\"Z\\u0009ed\"", Published("player.nickname"));
+        Assert.Equal("Z\ted", Find("nicknameInput").GetComponent<InputField>().text);
     }
 
     [Fact]

@@ -857,11 +857,12 @@ namespace Martian.UI
         {
             // Null becomes the bare JSON literal null rather than an empty string.
             if (s == null) return "null";
-            return "\"" + s
+            // The other control characters become \u escapes, which JSON requires.
+            return "\"" + System.Text.RegularExpressions.Regex.Replace(s
                 .Replace("\\", "\\\\")
                 .Replace("\"", "\\\"")
                 .Replace("\n", "\\n")
-                .Replace("\r", "\\r") + "\"";
+                .Replace("\r", "\\r"), "[\\x00-\\x1f]", m => "\\u" + ((int)m.Value[0]).ToString("x4")) + "\"";
         }
 
         // Number of room cards exported in the last publish.
