@@ -26,13 +26,12 @@ namespace Martian.UI
         public Canvas legacyCanvas;
 
         [Tooltip(
-            "MUST-NOT-LOSE gate: only hide the WHOLE legacy lobby canvas once EVERY interactive " +
-            "control has a rendering, parity-verified React twin. As of the Phase-1 follow-up only " +
+            "Gate: only hide the WHOLE legacy lobby canvas once EVERY interactive " +
+            "control has a rendering, parity-verified React twin. So far only " +
             "the tab-rail + login buttons + player-info readouts render in React; the room list, " +
             "create-room form, login INPUT fields, chat, leaders/news, flag/reticle/buy-maps, and " +
             "garage still live ONLY on the legacy canvas. A blanket hide now would LOSE them. Leave " +
-            "this OFF until the overhaul reaches full parity (then granular per-control hiding lands " +
-            "with each phase's slice). See Plans/_ACTIVE/TankOff-ReactUI-Lobby-Overhaul/docs/MUST-NOT-LOSE.md.")]
+            "this OFF until the overhaul reaches full parity.")]
         public bool hideLegacyCanvas;
 
         /// <summary>
