@@ -202,8 +202,7 @@ namespace Martian {
             bool    glyphFlipX,
             UnityAction onClick)
         {
-            Image dummyImage;
-            return BuildButton(name, anchoredPos, size, glyph, glyphFlipX, onClick, out dummyImage);
+            return BuildButton(name, anchoredPos, size, glyph, glyphFlipX, onClick, out _);
         }
 
         private Button BuildButton(

@@ -68,7 +68,7 @@ namespace Martian {
             {
                 // Both login and account creation need at least minPasswordLength characters,
                 // which is 5. A shorter password only shows a message.
-                if (phpLogin.formPassword.ToCharArray().Length < minPasswordLength)
+                if (phpLogin.formPassword.Length < minPasswordLength)
                 {
                     phpLogin.s.formText = "Please enter your Password!";
                     return;
@@ -85,7 +85,7 @@ namespace Martian {
             });
             btnCreateNewAccount.onClick.AddListener(delegate
             {
-                if (phpLogin.formPassword.ToCharArray().Length < minPasswordLength)
+                if (phpLogin.formPassword.Length < minPasswordLength)
                 {
                     phpLogin.s.formText = "PROBLEM!\nPassword must be at least " + minPasswordLength + " characters!";
                     return;

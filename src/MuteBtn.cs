@@ -60,7 +60,7 @@ public class MuteBtn : MonoBehaviourInit {
 	{
 		// The new state is the opposite of the current listener volume. AudioToggle.s must already
 		// exist when this runs.
-		UpdateMutePref(AudioListener.volume > 0 ? true : false);
+		UpdateMutePref(AudioListener.volume > 0);
 		AudioToggle.s.UpdateMutePref(curMutePref);
 	}
 

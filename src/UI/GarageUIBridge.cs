@@ -270,8 +270,8 @@ namespace Martian.UI
             // A locked choice makes Go do nothing.
             if (btn_garage_Arrow2.curChoiceLocked) return;
             // Prefer GarageNavCanvas when present, otherwise fall back to btn_garage_Go.
-            var maintained = Object.FindObjectOfType<GarageNavCanvas>();
-            if (maintained != null) { maintained.OnGo(); return; }
+            var navCanvas = Object.FindObjectOfType<GarageNavCanvas>();
+            if (navCanvas != null) { navCanvas.OnGo(); return; }
             var legacy = Object.FindObjectOfType<btn_garage_Go>();
             if (legacy != null) legacy.DoGo();
         }

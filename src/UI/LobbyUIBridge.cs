@@ -145,8 +145,8 @@ namespace Martian.UI
             Stage("player.level", phpLogin.curLevel.ToString());
             Stage("player.motorBucks", phpLogin.curMotorBucks.ToString());
             // The float is floored, so an xp of 12.9 is sent as 12.
-            Stage("player.xp", Mathf.FloorToInt((float)phpLogin.xp).ToString());
-            Stage("player.xpNeeded", Mathf.FloorToInt((float)phpLogin.xpNeeded).ToString());
+            Stage("player.xp", Mathf.FloorToInt(phpLogin.xp).ToString());
+            Stage("player.xpNeeded", Mathf.FloorToInt(phpLogin.xpNeeded).ToString());
             Stage("player.logged", phpLogin.logged ? "true" : "false");
             Stage("player.rank", phpLogin.curRank.ToString());
             // This reads the same "CountryCode" key that OnChooseFlag writes, so a flag choice
